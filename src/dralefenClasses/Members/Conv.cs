@@ -1,0 +1,6 @@
+namespace EvraNix.Members
+{
+    public class conventionType
+    {
+    }
+}
