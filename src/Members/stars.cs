@@ -149,6 +149,7 @@ namespace EvraNix.Members
                 cmd.Parameters.AddWithValue("@ID", dealer.ID);
                 rdr = cmd.ExecuteReader();
                 DateTime dt;
+                dealer.stars.miscStars = 0;
                 
                 while (rdr.Read())
                 {
