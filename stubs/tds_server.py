@@ -38,14 +38,14 @@ def split_statements(text):
 def open_catalog(name):
     """Opens the catalog's SQLite file, building it from its schema file the first time."""
     path = os.path.join(DATA_DIR, name + '.db')
-    schema = os.path.join(SCHEMA_DIR, name + '.sql')
-    batches = []
-    if os.path.exists(schema):
-        with open(schema, encoding='utf-8') as f:
-            batches = re.split(r'^\s*GO\s*$', f.read(), flags=re.I | re.M)
     fresh = not os.path.exists(path)
     db = sqlite3.connect(path, isolation_level=None, timeout=30)
     if name not in schemas:
+        schema = os.path.join(SCHEMA_DIR, name + '.sql')
+        batches = []
+        if os.path.exists(schema):
+            with open(schema, encoding='utf-8') as f:
+                batches = re.split(r'^\s*GO\s*$', f.read(), flags=re.I | re.M)
         procs = {}
         for batch in batches:
             m = PROC_RE.match(batch)
