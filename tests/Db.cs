@@ -1,4 +1,9 @@
 using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+
+// one test at a time: Db.OpenConnections counts every connection that this process holds
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace EvraNix.Tests
 {
@@ -26,6 +31,14 @@ namespace EvraNix.Tests
                 rdr.GetValues(values);
                 return values;
             }
+        }
+
+        // established TCP connections to port 1433 (hex 0599); after ClearAllPools and one call, a call that
+        // closes its connections reuses them and one that leaks them opens more
+        public static int OpenConnections()
+        {
+            return File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries))
+                .Count(f => f[2].EndsWith(":0599") && f[3] == "01");
         }
     }
 }

@@ -34,13 +34,17 @@ namespace EvraNix.Tests
         [Fact]
         public void DealerCountsItsStarsWithItsRelatedDealersPayments()
         {
-            Seed("T202", true, Order(92021, "T202", "SHOP", "ADV-QTR", 1000m, Year));
+            // T201 and T202 list each other as related; an order with two advertising or sponsorship lines counts once
+            Seed("T202", true, Order(92021, "T202", "SHOP", "ADV-QTR", 1000m, Year) +
+                "INSERT INTO Related_Dealers (ID, RELATED_ID) VALUES ('T202', 'T201');");
             Seed("T201", true,
                 Order(92011, "T201", "SHOP", "ADV-PAGE", 2600m, Year) +
                 Order(92012, "T201", "SHOP", "SPON-BANQUET", 3000m, Year) +
                 Order(92013, "T201", "GIFT", "DONATE", 1500m, Year) +
                 Order(92014, "T201", "GIFT", "DONATE", 5000m, (DateTime.Now.Year - 2).ToString()) + string.Format(@"
                 INSERT INTO Related_Dealers (ID, RELATED_ID) VALUES ('T201', 'T202');
+                INSERT INTO Order_Lines VALUES (92011, 2, 'ADV-BACK', 'ADV-BACK', 1, 0, 0);
+                INSERT INTO Order_Lines VALUES (92012, 2, 'SPON-BADGE', 'SPON-BADGE', 1, 0, 0);
                 INSERT INTO Dealer_Work VALUES ('T201', '{0}-04-01', 'Seminar Instructor', 'Grading', 2);
                 INSERT INTO Dealer_Work VALUES ('T201', '{0}-04-01', 'Exhibitor', 'Table 12', 1);
                 INSERT INTO Dealer_Work VALUES ('T201', '{0}-04-01', 'Exhibit Judge', 'Copper', 1);
@@ -63,6 +67,20 @@ namespace EvraNix.Tests
             Assert.Equal(new[] { 2, 1, 1, 1, 3, 2, 1 }, new[] { d.stars.instructorStars, d.stars.exhibitStars, d.stars.judgeStars,
                 d.stars.tresTriviaStars, d.stars.editorStars, d.stars.miscStars, d.stars.mem1891Stars });
             Assert.Equal(21, d.stars.totalStars);
+            Assert.Equal(3600m, new Dealer("T202").stars.advPayments);
+        }
+
+        [Fact]
+        public void FailedDealerLoadIsThrownAndKeepsNoConnection()
+        {
+            Seed("T204", true, string.Format("INSERT INTO Dealer_Work VALUES ('T204', '{0}-04-01', 'Exhibitor', 'Table 1', NULL);", Year));
+
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+            Assert.Throws<NotImplementedException>(() => new Dealer("T204"));
+            int open = Db.OpenConnections();
+            for (int i = 0; i < 3; i++)
+                Assert.Throws<NotImplementedException>(() => new Dealer("T204"));
+            Assert.Equal(open, Db.OpenConnections());
         }
 
         [Fact]

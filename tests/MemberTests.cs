@@ -62,6 +62,34 @@ namespace EvraNix.Tests
         }
 
         [Fact]
+        public void FailedLoadIsThrownAndNoLoadKeepsAConnection()
+        {
+            Db.Run(new imisDB().ConnectionString, @"
+                DELETE FROM Name WHERE ID IN ('T102', 'T103');
+                DELETE FROM Name_Address WHERE ID = 'T103';
+                DELETE FROM Orders WHERE ST_ID = 'T102';
+                DELETE FROM Order_Lines WHERE ORDER_NUMBER = 91021;
+                INSERT INTO Name (ID, STATUS, LAST_NAME) VALUES ('T102', 'A', 'Price');
+                INSERT INTO Orders (ORDER_NUMBER, ST_ID, ORDER_TYPE_CODE, INVOICE_NUMBER, INVOICE_REFERENCE_NUM, NUMBER_LINES,
+                    TOTAL_CHARGES, TOTAL_PAYMENTS) VALUES (91021, 'T102', 'SHOP', 601, 601, 1, 10, 10);
+                INSERT INTO Order_Lines (ORDER_NUMBER, LINE_NUMBER, PRODUCT_CODE, QUANTITY_ORDERED) VALUES (91021, 1, 'COIN', 1);
+                INSERT INTO Name (ID, STATUS, LAST_NAME) VALUES ('T103', 'A', 'Flags');
+                INSERT INTO Name_Address (ID, Purpose, Address_1) VALUES ('T103', 'Home', '2 Elm St');");
+
+            // an address without its preferred flags fails the load; an order line without a price fails in getorderLines
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+            Assert.Throws<InvalidCastException>(() => new Member("T103"));
+            new Member("T102");
+            int open = Db.OpenConnections();
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Throws<InvalidCastException>(() => new Member("T103"));
+                new Member("T102");
+            }
+            Assert.Equal(open, Db.OpenConnections());
+        }
+
+        [Fact]
         public void UnknownIdGivesAnEmptyMember()
         {
             Member m = new Member("NO-SUCH-ID");

@@ -40,31 +40,36 @@ namespace EvraNix.Members
             SqlDataReader rdr = null;
             //Get DB info
             imisDB db = new imisDB();
-            cnn = new SqlConnection(db.ConnectionString);
-            cnn.Open();
-            SqlCommand cmd = new SqlCommand("DRALEFEN_getOrderLinesByID", cnn);
-            cmd.CommandType = CommandType.StoredProcedure;
-            cmd.Parameters.AddWithValue("@OrderNum", orderNumber.ToString());
-            rdr = cmd.ExecuteReader();
-            while (rdr.Read())
+            try
             {
-                orderLines line = new orderLines();
-                line.lineNum = Convert.ToInt32(rdr["LINE_NUMBER"]);
-                line.prodCode = rdr["PRODUCT_CODE"].ToString();
-                line.desc = rdr["DESCRIPTION"].ToString();
-                line.quantity_ordered = Convert.ToInt32(rdr["QUANTITY_ORDERED"]);
-                line.price = Convert.ToDecimal(rdr["UNIT_PRICE"]);
-                line.cost = Convert.ToDecimal(rdr["UNIT_COST"]);
-                orderLines.Add(line);                
+                cnn = new SqlConnection(db.ConnectionString);
+                cnn.Open();
+                SqlCommand cmd = new SqlCommand("DRALEFEN_getOrderLinesByID", cnn);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@OrderNum", orderNumber.ToString());
+                rdr = cmd.ExecuteReader();
+                while (rdr.Read())
+                {
+                    orderLines line = new orderLines();
+                    line.lineNum = Convert.ToInt32(rdr["LINE_NUMBER"]);
+                    line.prodCode = rdr["PRODUCT_CODE"].ToString();
+                    line.desc = rdr["DESCRIPTION"].ToString();
+                    line.quantity_ordered = Convert.ToInt32(rdr["QUANTITY_ORDERED"]);
+                    line.price = Convert.ToDecimal(rdr["UNIT_PRICE"]);
+                    line.cost = Convert.ToDecimal(rdr["UNIT_COST"]);
+                    orderLines.Add(line);                
+                }
+
+                //we want to sort the lines to get them in the right order
+                this.orderLines.Sort((o1, o2) => o1.lineNum.CompareTo(o2.lineNum));
             }
-
-            //we want to sort the lines to get them in the right order
-            this.orderLines.Sort((o1, o2) => o1.lineNum.CompareTo(o2.lineNum));
-
-            if (cnn != null)
-                cnn.Close();
-            if (rdr != null)
-                rdr.Close();
+            finally
+            {
+                if (cnn != null)
+                    cnn.Close();
+                if (rdr != null)
+                    rdr.Close();
+            }
         }
 
         #endregion

@@ -74,6 +74,7 @@ namespace EvraNix.Members
                         {
                             total += ord.totalPayments;
                             owe += ord.totalCharges;
+                            break;
                         }
                     }
                 }
@@ -94,6 +95,7 @@ namespace EvraNix.Members
                         {
                             total += ord.totalPayments;
                             owe += ord.totalCharges;
+                            break;
                         }
                     }
                 }
@@ -136,10 +138,10 @@ namespace EvraNix.Members
 
         private void getValues(ref Dealer dealer)
         {
+            SqlConnection cnn = null;
+            SqlDataReader rdr = null;
             try
             {
-                SqlConnection cnn = null;
-                SqlDataReader rdr = null;
                 //Get DB info
                 imisDB db = new imisDB();
                 cnn = new SqlConnection(db.ConnectionString);
@@ -196,16 +198,18 @@ namespace EvraNix.Members
                         dealer.stars.mem1891Stars = 1;
                     }
                 }
-
-                if (cnn != null)
-                    cnn.Close();
-                if (rdr != null)
-                    rdr.Close();
             }
 
             catch (Exception ex)
             {
                 throw new NotImplementedException("Error:" + ex.ToString());
+            }
+            finally
+            {
+                if (cnn != null)
+                    cnn.Close();
+                if (rdr != null)
+                    rdr.Close();
             }
         }
 

@@ -6,10 +6,10 @@ namespace EvraNix.Login
     {
         public void logFailures(string uName, string httpRefer, string remoteIP, string remoteHost)
         {
+            //add into DB table
+            System.Data.SqlClient.SqlConnection cnn = null;
             try
             {
-                //add into DB table
-                System.Data.SqlClient.SqlConnection cnn = null;
                 //Get DB info
                 dralefenDB adb = new dralefenDB();
                 cnn = new System.Data.SqlClient.SqlConnection(adb.ConnectionString);
@@ -23,6 +23,11 @@ namespace EvraNix.Login
                 cmd.ExecuteNonQuery();
             }
             catch (Exception ex) { System.Diagnostics.Trace.Write(ex); }
+            finally
+            {
+                if (cnn != null)
+                    cnn.Close();
+            }
         }
 
         public void logSuccess()

@@ -6,10 +6,10 @@ namespace EvraNix.Tools
     {
         public void trackVerify(string uName, string searchType, string searchQuery)
         {
+            //add into DB table
+            System.Data.SqlClient.SqlConnection cnn = null;
             try
             {
-                //add into DB table
-                System.Data.SqlClient.SqlConnection cnn = null;
                 //Get DB info
                 dralefenDB adb = new dralefenDB();
                 cnn = new System.Data.SqlClient.SqlConnection(adb.ConnectionString);
@@ -22,6 +22,11 @@ namespace EvraNix.Tools
                 cmd.ExecuteNonQuery();
             }
             catch(Exception) { }
+            finally
+            {
+                if (cnn != null)
+                    cnn.Close();
+            }
         }
 
         public void sendMail(string ToEmail, string FromEmail, string Subject, string mailMsg)

@@ -27,12 +27,13 @@ namespace EvraNix.Members
        
         public Dealer() { }
 
-        public Dealer(string _id) : base (_id)
+        public Dealer(string _id, bool _relatedStars = false) : base (_id)
         {
+            relatedStars = _relatedStars;
+            SqlConnection conn = null;
+            SqlDataReader rdr = null;
             try
             {
-                SqlConnection conn = null;
-                SqlDataReader rdr = null;
 
 
                 imisDB db = new imisDB();
@@ -64,9 +65,9 @@ namespace EvraNix.Members
                     
 
                     rdr.NextResult();
-                    while (rdr.Read())
+                    while (!this.relatedStars && rdr.Read())
                     {
-                        stars.relatedDealers.Add(new Dealer(rdr["ID"].ToString()));
+                        stars.relatedDealers.Add(new Dealer(rdr["ID"].ToString(), true));
                     }
 
                     foreach (Dealer d in stars.relatedDealers)
@@ -81,16 +82,18 @@ namespace EvraNix.Members
                     self = this;
                     stars.initStarsValues(ref self);
                 }
-
-                if (conn != null)
-                    conn.Close();
-                if (rdr != null)
-                    rdr.Close();
-
             }
             catch (Exception ex)
             {
                 Trace.Write(ex);
+                throw;
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
+                if (rdr != null)
+                    rdr.Close();
             }
 		}
     }

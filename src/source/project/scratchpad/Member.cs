@@ -276,10 +276,10 @@ namespace EvraNix.Members
 
         public Member (string _id)
         {
+            SqlConnection conn = null;
+            SqlDataReader rdr = null;
             try
             {
-                SqlConnection conn = null;
-                SqlDataReader rdr = null;
 
 
                 imisDB db = new imisDB();
@@ -541,16 +541,18 @@ namespace EvraNix.Members
                 });
 
                 orderList.Reverse();
-
-                if (conn != null)
-                    conn.Close();
-                if (rdr != null)
-                    rdr.Close();
-                
             }
             catch (Exception ex)
             {
                 Trace.Write(ex);
+                throw;
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
+                if (rdr != null)
+                    rdr.Close();
             }
         }
     }
