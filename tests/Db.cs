@@ -2,7 +2,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 
-// one test at a time: Db.OpenConnections counts every connection that this process holds
+// one test at a time: Db.AssertKeepsNoConnection counts every connection that this process holds
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace EvraNix.Tests
@@ -33,9 +33,19 @@ namespace EvraNix.Tests
             }
         }
 
-        // established TCP connections to port 1433 (hex 0599); after ClearAllPools and one call, a call that
-        // closes its connections reuses them and one that leaks them opens more
-        public static int OpenConnections()
+        // Makes the call once on empty pools, then three times more: a call that closes its connections reuses
+        // the pooled ones, one that leaks them opens more established TCP connections to port 1433 (hex 0599).
+        public static void AssertKeepsNoConnection(System.Action call)
+        {
+            SqlConnection.ClearAllPools();
+            call();
+            int open = OpenConnections();
+            for (int i = 0; i < 3; i++)
+                call();
+            Xunit.Assert.Equal(open, OpenConnections());
+        }
+
+        static int OpenConnections()
         {
             return File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries))
                 .Count(f => f[2].EndsWith(":0599") && f[3] == "01");

@@ -75,12 +75,7 @@ namespace EvraNix.Tests
         {
             Seed("T204", true, string.Format("INSERT INTO Dealer_Work VALUES ('T204', '{0}-04-01', 'Exhibitor', 'Table 1', NULL);", Year));
 
-            System.Data.SqlClient.SqlConnection.ClearAllPools();
-            Assert.Throws<NotImplementedException>(() => new Dealer("T204"));
-            int open = Db.OpenConnections();
-            for (int i = 0; i < 3; i++)
-                Assert.Throws<NotImplementedException>(() => new Dealer("T204"));
-            Assert.Equal(open, Db.OpenConnections());
+            Db.AssertKeepsNoConnection(() => Assert.Throws<NotImplementedException>(() => new Dealer("T204")));
         }
 
         [Fact]

@@ -22,15 +22,11 @@ namespace EvraNix.Tests
             Assert.Equal(new object[] { "dealer", "Smith & Sons" }, search.Take(2));
             Assert.IsType<DateTime>(search[2]);
 
-            System.Data.SqlClient.SqlConnection.ClearAllPools();
-            new EvraNix.Tools.Tools().trackVerify("log-test", "dealer", "Smith & Sons");
-            int open = Db.OpenConnections();
-            for (int i = 0; i < 2; i++)
+            Db.AssertKeepsNoConnection(() =>
             {
                 new EvraNix.Login.Login().logFailures("log-test", "http://members.example/login", "192.0.2.7", "members.example");
                 new EvraNix.Tools.Tools().trackVerify("log-test", "dealer", "Smith & Sons");
-            }
-            Assert.Equal(open, Db.OpenConnections());
+            });
         }
     }
 }

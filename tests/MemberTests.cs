@@ -77,16 +77,11 @@ namespace EvraNix.Tests
                 INSERT INTO Name_Address (ID, Purpose, Address_1) VALUES ('T103', 'Home', '2 Elm St');");
 
             // an address without its preferred flags fails the load; an order line without a price fails in getorderLines
-            System.Data.SqlClient.SqlConnection.ClearAllPools();
-            Assert.Throws<InvalidCastException>(() => new Member("T103"));
-            new Member("T102");
-            int open = Db.OpenConnections();
-            for (int i = 0; i < 3; i++)
+            Db.AssertKeepsNoConnection(() =>
             {
                 Assert.Throws<InvalidCastException>(() => new Member("T103"));
                 new Member("T102");
-            }
-            Assert.Equal(open, Db.OpenConnections());
+            });
         }
 
         [Fact]
