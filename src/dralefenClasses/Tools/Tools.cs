@@ -39,8 +39,8 @@ namespace EvraNix.Tools
                 mail.From = new System.Net.Mail.MailAddress(FromEmail);
                 mail.To.Add(new System.Net.Mail.MailAddress(ToEmail));
 
-                System.Net.Mail.SmtpClient aspNetSmtpSection = new System.Net.Mail.SmtpClient();
-                aspNetSmtpSection.Send(mail);
+                System.Net.Mail.SmtpClient smtpClient = new System.Net.Mail.SmtpClient();
+                smtpClient.Send(mail);
             }
             catch (Exception ex) { System.Diagnostics.Trace.Write(ex); }
         }
