@@ -70,8 +70,7 @@ namespace EvraNix.Members
         {
             get
             {
-                int days = DateTime.Now.Year - this.JoinDate.Year;
-                return days;
+                return DateTime.Now.Year - this.JoinDate.Year;
             }
         }
 

@@ -58,18 +58,14 @@ namespace EvraNix.Members
         {
             decimal total = 0;
             decimal owe = 0;
-            orderType ord;
-            orderLines line;
             //get details from orders!
             //advPayments
-            foreach (var order in dealer.orderList)
+            foreach (orderType ord in dealer.orderList)
             {
-                ord = order;
                 if (dealer.stars.useYear.Year == ord.invoiceDate.Year)
                 {
-                    foreach (var l in ord.orderLines)
+                    foreach (orderLines line in ord.orderLines)
                     {
-                        line = l;
                         if (line.prodCode.Contains("ADV"))
                         {
                             total += ord.totalPayments;
@@ -83,14 +79,12 @@ namespace EvraNix.Members
             //sponsorPayments
             total = 0;
             owe = 0;
-            foreach (var order in dealer.orderList)
+            foreach (orderType ord in dealer.orderList)
             {
-                ord = order;
                 if (dealer.stars.useYear.Year == ord.invoiceDate.Year)
                 {
-                    foreach (var l in ord.orderLines)
+                    foreach (orderLines line in ord.orderLines)
                     {
-                        line = l;
                         if (line.prodCode.Contains("SPON"))
                         {
                             total += ord.totalPayments;
@@ -106,9 +100,8 @@ namespace EvraNix.Members
             //currentDonPayments
             total = 0;
             owe = 0;
-            foreach (var order in dealer.orderList)
+            foreach (orderType ord in dealer.orderList)
             {
-                ord = order;
                 if (dealer.stars.useYear.Year == ord.invoiceDate.Year)
                 {
                     if (ord.orderTypeCode.Contains("GIFT"))
@@ -123,9 +116,8 @@ namespace EvraNix.Members
             //lifetimeDonateDollars
             total = 0;
             owe = 0;
-            foreach (var order in dealer.orderList)
+            foreach (orderType ord in dealer.orderList)
             {
-                ord = order;
                 if (ord.orderTypeCode.Contains("GIFT"))
                 {
                     total += ord.totalPayments;
@@ -237,8 +229,7 @@ namespace EvraNix.Members
             }
             if (totalPayment > 1000)
             {
-                decimal temp = totalPayment - 1000;
-                returnStar += System.Convert.ToInt32(temp / 1000);
+                returnStar += System.Convert.ToInt32((totalPayment - 1000) / 1000);
             }
             return returnStar;
         }
