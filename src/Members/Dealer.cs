@@ -70,11 +70,6 @@ namespace EvraNix.Members
                         stars.relatedDealers.Add(new Dealer(rdr["ID"].ToString(), true));
                     }
 
-                    foreach (Dealer d in stars.relatedDealers)
-                    {
-                        d.relatedStars = true;
-                    }
-
                 }
 
                 if (!this.relatedStars && stars.trackStars)
